@@ -9,6 +9,6 @@ public class MovementDatagram
 
     public static void Unpack(NetworkObject networkObject, NetworkReader reader)
     {
-        reader.ReadVector3();
+        networkObject.SetPosition(reader.ReadVector3());
     }
 }

@@ -100,7 +100,7 @@ public class Padlock : MonoBehaviour
             if (nextDir == dir)
                 distance = Mathf.Abs(currentStep - combination[nSolved]);
             else
-                distance = Mathf.Abs(currentStep + nextDir * maxValue - combination[nSolved]);
+                distance = Mathf.Abs(currentStep + nextDir * (maxValue + 1) - combination[nSolved]);
 
             if (!solved)
                 PlayClickSound();

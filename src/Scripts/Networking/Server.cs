@@ -153,8 +153,6 @@ public class Server
                     Debug.Log("[Undefined message]");
                     break;
                 case 1:         //Peer update 
-                    reader.DequeueReadBuffer();
-
                     reader.ReadInt32();
                     reader.ReadDatagram_Movement(Clients[sender].player.networkPlayerController);
 

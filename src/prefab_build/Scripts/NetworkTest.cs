@@ -105,7 +105,7 @@ public class NetworkTest : MonoBehaviour
         tcpListenThread = new Thread(() =>
         {
             IPAddress ipAddress = NetworkManager.GetLANIP();
-            IPEndPoint endPoint = new IPEndPoint(ipAddress, int.Parse(portInput.text));
+            IPEndPoint endPoint = new IPEndPoint(ipAddress, int.Parse(myPortInput.text));
             isConnected = true;
             Thread.CurrentThread.IsBackground = true;
             Debug.Log("My (server) IP: " + endPoint);
@@ -123,6 +123,7 @@ public class NetworkTest : MonoBehaviour
                     // Data buffer 
                     byte[] bytes = new byte[1024];
                     clientConnection.Receive(bytes);
+                    ReadMessage(bytes);
                     Debug.Log("[TCP] Message from: " + clientConnection.RemoteEndPoint);
                 }
             }
@@ -136,7 +137,7 @@ public class NetworkTest : MonoBehaviour
     }
 
     public void StartListeningUDP(){
-        udpSocket = new UdpClient(int.Parse(portInput.text));
+        udpSocket = new UdpClient(int.Parse(myPortInput.text));
         udpListenThread = new Thread(() =>
         {
             isConnected = true;
@@ -144,7 +145,7 @@ public class NetworkTest : MonoBehaviour
             while (isConnected)
             {
                 IPEndPoint receivedIPEndpoint = new IPEndPoint(IPAddress.Any, 0);
-                udpSocket.Receive(ref receivedIPEndpoint);
+                ReadMessage(udpSocket.Receive(ref receivedIPEndpoint));
                 Debug.Log("[UDP] + Message from: " + receivedIPEndpoint);
             }
         });
@@ -175,7 +176,8 @@ public class NetworkTest : MonoBehaviour
         byte[] bytes = writer.AsArray();
         if (bytes.Length > 1)
         {
-            tcpSocket.Send(bytes);
+            tcpClient = new TcpClient(ipInput.text, int.Parse(portInput.text));
+            tcpClient.Client.Send(bytes);
             IPEndPoint ep = new IPEndPoint(IPAddress.Parse(ipInput.text), int.Parse(portInput.text));
             udpSocket.Send(bytes, bytes.Length, ep);
         }

@@ -106,7 +106,7 @@ public class Lobby : MonoBehaviour
 		List<string> entries = new List<string>(result.Split(new string[] { "<|>" }, System.StringSplitOptions.RemoveEmptyEntries));
 		for (int i = 0; i < entries.Count; i++) {
 			string[] args = entries[i].Split(new string[] { "<:>" }, System.StringSplitOptions.RemoveEmptyEntries);
-			Instantiate(lobbyEntryPrefab, lobbyContent).Init(args[0], new Connection(IPAddress.Parse(args[1]), IPAddress.Parse(args[2]), int.Parse(args[3])), args.Length < 5 ? 1 : int.Parse(args[4]));
+			Instantiate(lobbyEntryPrefab, lobbyContent).Init(args[0], new Connection(IPAddress.Parse(args[1]), IPAddress.Parse(args[2]), int.Parse(args[3])), args.Length < 5 ? 1 : int.Parse(args[4]) + 1);
 			yield return null;
 		}
 	}
