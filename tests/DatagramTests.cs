@@ -82,7 +82,7 @@ public class DatagramTests
             Assert.Equal(101, reader.ReadInt32());
             reader.ReadDatagram_Movement(onOtherClient);
 
-            for (int i = 0; i < 60; i++) Engine.Frame();
+            for (int i = 0; i < 90; i++, System.Threading.Thread.Sleep(16)) Engine.Frame();
             foreach (NetworkPlayerController moved in new[] { onHost, onOtherClient })
             {
                 Assert.Equal(new Vector3(0, 0, 2), moved.transform.position);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -27,6 +28,8 @@ public sealed class Game : IDisposable
         process.OutputDataReceived += (sender, e) => { lock (lines) if (e.Data != null) lines.Add(e.Data); };
         process.BeginOutputReadLine();
     }
+
+    public string Line(int index) { lock (lines) return lines[index]; }
 
     public int Count { get { lock (lines) return lines.Count; } }
 
@@ -55,11 +58,12 @@ public sealed class Game : IDisposable
         lock (lines) return string.Join("\n", lines.GetRange(from, end - from + 1));
     }
 
-    public string ShowUntil(string text, int seconds = 20)
+    //the screen once it matches the pattern
+    public string ShowUntil(string pattern, int seconds = 20)
     {
         string screen = "";
-        for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds && !screen.Contains(text); Thread.Sleep(200)) screen = Show();
-        Assert.Contains(text, screen);
+        for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds && !Regex.IsMatch(screen, pattern); Thread.Sleep(200)) screen = Show();
+        Assert.Matches(pattern, screen);
         return screen;
     }
 

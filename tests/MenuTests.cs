@@ -51,7 +51,7 @@ public class MenuTests
                 bob.WaitFor("Couldn't join");
 
                 bob.Do("type PlayerName Bob", "click Join 2");
-                Assert.Contains("\"Joining Lobby...\"", bob.ShowUntil("Joining Lobby..."));
+                bob.ShowUntil(@"""Joining Lobby\.\.\.""");
                 host.WaitFor("Sent connection confirmation");
                 bob.WaitFor("Try adding player: 100, Anna");
                 Assert.Contains("LobbyPlayer \"Bob\"", host.ShowUntil("LobbyPlayer \"Anna\""));
