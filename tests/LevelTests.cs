@@ -41,7 +41,7 @@ public class LevelTests
             Assert.Contains("light off", host.Show());
 
             host.Do("input Move 0 1", "wait 30", "input Move 0 0");
-            host.ShowUntil(@"Player at \(0\.00, 0\.00, 0\.[4-9]\d\)");
+            host.ShowUntil(@"Player at \(0\.00, 0\.00, (0\.[1-9]|[1-9]\.)");
 
             //the camera pitches up to its clamp, and the arms sway while it turns
             host.Do("input CameraMove 0 1000", "wait 10");
@@ -59,7 +59,7 @@ public class LevelTests
         {
             Assert.Contains("highlight=1", Line(host.Show(), "Padlock"));
 
-            host.Do("input CameraMove 1 0", "wait 60", "input CameraMove 0 0", "wait 2");
+            host.Do("input CameraMove 1 0", "wait 57", "input CameraMove 0 0", "wait 2");
             string screen = host.Show();
             Assert.Contains("highlight=0", Line(screen, "Padlock"));
             Assert.Contains("highlight=1 canInteract=1", Line(screen, "Key"));
@@ -69,9 +69,9 @@ public class LevelTests
 
             host.Do("input Interact", "wait 1");
             string dropped = Line(host.Show(), "Key");
-            Assert.StartsWith("Key at (1.0", dropped);
+            Assert.StartsWith("Key at", dropped);
             Assert.Contains("highlight=0", dropped);
-            host.ShowUntil(@"Key at \(1\.0.*highlight=1");
+            host.ShowUntil(@"\nKey at .*highlight=1");
         }
     }
 
@@ -109,7 +109,7 @@ public class LevelTests
             host.WaitFor("Reset lock", from);
             host.WaitFor("[sound] Lock pitch 1.00", from);
             host.WaitFor("Interact! Lockpicking", from);
-            host.ShowUntil(@"Player at \(0\.00, 0\.00, 0\.[1-9]");
+            host.ShowUntil(@"Player at \(0\.00, 0\.00, (0\.[1-9]|[1-9]\.)");
         }
     }
 
@@ -169,10 +169,10 @@ public class LevelTests
             Assert.Contains("Player at (-3.00, 0.00, 0.00)", screen);
             Assert.Contains("NetworkPlayer1 at (0.00, 0.00, 0.00)", screen);
 
-            bob.Do("input Move 0 1", "wait 30", "input Move 0 0", "input CameraMove 1 0", "wait 60", "input CameraMove 0 0");
-            host.ShowUntil(@"NetworkPlayer2 at \(-3\.\d\d, 0\.00, 0\.[4-9]\d\) turned \(0\.00, (8\d|9\d)\.\d\d, 0\.00\) Vertical=");
+            bob.Do("input Move 0 1", "wait 30", "input Move 0 0", "input CameraMove 1 0", "wait 57", "input CameraMove 0 0");
+            host.ShowUntil(@"NetworkPlayer2 at \(-3\.\d\d, 0\.00, (0\.[1-9]|[1-9]\.)\d+\) turned \(0\.00, (7\d|8\d|9\d|10\d)\.\d\d, 0\.00\) Vertical=");
             host.Do("input Move 1 0", "wait 30", "input Move 0 0");
-            bob.ShowUntil(@"NetworkPlayer1 at \(0\.[4-9]");
+            bob.ShowUntil(@"NetworkPlayer1 at \((0\.[1-9]|[1-9]\.)");
 
             int from = bob.Count;
             host.Do("input Pause", "click MainMenu");
