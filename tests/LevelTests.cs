@@ -164,7 +164,7 @@ public class LevelTests
             host.WaitFor("SPAWNING THIS MANY PLAYERS: 1");
             bob.WaitFor("Start udp port");
             Assert.Equal("", LobbyServer.Sql("SELECT * FROM Lobbies; SELECT * FROM Players;"));
-            Assert.Contains("NetworkPlayer2 at (-3.00, 0.00, 0.00)", host.Show());
+            host.ShowUntil(@"NetworkPlayer2 at \(-3\.00, 0\.00, 0\.00\)");
             string screen = bob.Show();
             Assert.Contains("Player at (-3.00, 0.00, 0.00)", screen);
             Assert.Contains("NetworkPlayer1 at (0.00, 0.00, 0.00)", screen);
