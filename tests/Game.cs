@@ -31,6 +31,15 @@ public sealed class Game : IDisposable
 
     public string Line(int index) { lock (lines) return lines[index]; }
 
+    //a host named Anna in the room Room1 that it created
+    public static Game Host()
+    {
+        var host = new Game();
+        host.Do("type PlayerName Anna", "type RoomName Room1", "click Create");
+        host.WaitFor("Created server");
+        return host;
+    }
+
     public int Count { get { lock (lines) return lines.Count; } }
 
     public void Do(params string[] commands)

@@ -5,18 +5,10 @@ using Xunit;
 //the level, reached as a player reaches it: a room created, then started
 public class LevelTests
 {
-    static Game Host(string name = "Anna")
-    {
-        var host = new Game();
-        host.Do("type PlayerName " + name, "type RoomName Room1", "click Create");
-        host.WaitFor("Created server");
-        return host;
-    }
-
     static Game Solo()
     {
         LobbyServer.Reset();
-        Game host = Host();
+        Game host = Game.Host();
         host.Do("click Start");
         host.WaitFor("SPAWNING THIS MANY PLAYERS: 0");
         host.Do("wait 5");
@@ -151,7 +143,7 @@ public class LevelTests
     public void BothPlayersStartSeeEachOtherMoveAndTheHostLeavesToTheMenu()
     {
         LobbyServer.Reset();
-        using (Game host = Host())
+        using (Game host = Game.Host())
         using (var bob = new Game())
         {
             bob.Do("type PlayerName Bob");

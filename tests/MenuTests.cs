@@ -40,10 +40,8 @@ public class MenuTests
     {
         LobbyServer.Reset();
         LobbyServer.Sql(FullRoom);
-        using (var host = new Game())
+        using (Game host = Game.Host())
         {
-            host.Do("type PlayerName Anna", "type RoomName Room1", "click Create");
-            host.WaitFor("Created server");
             using (var bob = new Game())
             {
                 bob.ShowUntil("Room1");
@@ -65,10 +63,8 @@ public class MenuTests
             }
         }
         //the host that leaves, in a room of its own
-        using (var host = new Game())
+        using (Game host = Game.Host())
         {
-            host.Do("type PlayerName Anna", "type RoomName Room1", "click Create");
-            host.WaitFor("Created server");
             using (var cleo = new Game())
             {
                 cleo.Do("type PlayerName Cleo");
