@@ -153,6 +153,7 @@ public class Server
                     Debug.Log("[Undefined message]");
                     break;
                 case 1:         //Peer update 
+
                     reader.ReadInt32();
                     reader.ReadDatagram_Movement(Clients[sender].player.networkPlayerController);
 
