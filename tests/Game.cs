@@ -40,6 +40,17 @@ public sealed class Game : IDisposable
         return host;
     }
 
+    //a player who joins Room1, the N-th room listed
+    public static Game Player(string name, int room = 1)
+    {
+        var player = new Game();
+        player.Do("type PlayerName " + name);
+        player.ShowUntil("Room1");
+        player.Do("click Join " + room);
+        player.WaitFor("Try adding player: 100, Anna");
+        return player;
+    }
+
     public int Count { get { lock (lines) return lines.Count; } }
 
     public void Do(params string[] commands)

@@ -144,12 +144,8 @@ public class LevelTests
     {
         LobbyServer.Reset();
         using (Game host = Game.Host())
-        using (var bob = new Game())
+        using (Game bob = Game.Player("Bob"))
         {
-            bob.Do("type PlayerName Bob");
-            bob.ShowUntil("Room1");
-            bob.Do("click Join");
-            bob.WaitFor("Try adding player: 100, Anna");
             host.WaitFor("Sent connection confirmation");
 
             host.Do("click Start");

@@ -65,12 +65,8 @@ public class MenuTests
         //the host that leaves, in a room of its own
         using (Game host = Game.Host())
         {
-            using (var cleo = new Game())
+            using (Game cleo = Game.Player("Cleo", 2))
             {
-                cleo.Do("type PlayerName Cleo");
-                cleo.ShowUntil("Room1");
-                cleo.Do("click Join 2");
-                cleo.WaitFor("Try adding player: 100, Anna");
                 int from = cleo.Count;
                 host.Do("click Leave");
                 cleo.WaitFor("[Deleted player entry]", from);
