@@ -40,13 +40,13 @@ public sealed class Game : IDisposable
         return host;
     }
 
-    //a player who joins Room1, the N-th room listed
-    public static Game Player(string name, int room = 1)
+    //a player who joins Room1, the first room listed
+    public static Game Player(string name)
     {
         var player = new Game();
         player.Do("type PlayerName " + name);
         player.ShowUntil("Room1");
-        player.Do("click Join " + room);
+        player.Do("click Join 1");
         player.WaitFor("Try adding player: 100, Anna");
         return player;
     }

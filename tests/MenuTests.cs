@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 //the menu and the lobby room, two programs on this machine over the lobby server's stand-in
@@ -28,7 +30,7 @@ public class MenuTests
             host.Do("click Leave");
             host.WaitFor("[Deleted Lobby]", from);
             Assert.Equal("", LobbyServer.Sql("SELECT * FROM Lobbies WHERE lobbyname = 'Room1'"));
-            Assert.DoesNotContain("Title", host.ShowUntil("Full"));
+            Assert.DoesNotContain("Title", Settled(host, "Full"));
 
             host.Do("click Quit");
             Assert.True(host.Ended());
@@ -36,7 +38,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void PlayersJoinSeeEachOtherAndLeave()
+    public void PlayersJoinSeeEachOtherLeaveAndRejoin()
     {
         LobbyServer.Reset();
         LobbyServer.Sql(FullRoom);
@@ -57,22 +59,37 @@ public class MenuTests
                 Assert.Contains("LobbyPlayer \"Bob\"", joined);
                 Assert.Contains("Start (disabled)", joined);
 
+                int from = bob.Count;
                 bob.Do("click Leave");
                 host.WaitFor("[Client Disconnected]");
                 Assert.DoesNotContain("Bob", host.Show());
-            }
-        }
-        //the host that leaves, in a room of its own
-        using (Game host = Game.Host())
-        {
-            using (Game cleo = Game.Player("Cleo", 2))
-            {
-                int from = cleo.Count;
+                bob.WaitFor("[Deleted player entry]", from);
+                Settled(bob, "Full", "Room1");
+
+                //the same player joins the same host again right away, and is listed once after the host's next search
+                from = host.Count;
+                bob.Do("click Join 2");
+                host.WaitFor("Found local player", host.WaitFor("Sent connection confirmation", from));
+                Assert.Single(Regex.Matches(host.Show(), "LobbyPlayer \"Bob\""));
+                Assert.Single(Regex.Matches(bob.ShowUntil("LobbyPlayer \"Anna\""), "LobbyPlayer \"Bob\""));
+
+                //the host that leaves sends the player back to the room list
+                from = bob.Count;
                 host.Do("click Leave");
-                cleo.WaitFor("[Deleted player entry]", from);
-                Assert.DoesNotContain("Title", cleo.ShowUntil("Rooms"));
+                bob.WaitFor("[Deleted player entry]", from);
+                Assert.DoesNotContain("Title", Settled(bob, "Full"));
                 Assert.Equal("", LobbyServer.Sql("SELECT * FROM Lobbies WHERE lobbyname = 'Room1'"));
             }
         }
+    }
+
+    //the screen once the room list has settled: each room once, in order
+    static string Settled(Game game, params string[] rooms)
+    {
+        game.ShowUntil(rooms.Last());
+        game.Do("wait 30");
+        string screen = game.Show();
+        Assert.Equal(rooms.Select(room => $"RoomText \"{room}\""), Regex.Matches(screen, "RoomText \"[^\"]*\"").Cast<Match>().Select(match => match.Value));
+        return screen;
     }
 }

@@ -44,7 +44,7 @@ public class ClientConnection
                     Debug.Log("Recieved message from: " + player.name);
 
                     byte[] message = data;
-                    NetworkManager.AddJob(() => server.ReadTCPMessage(message, dataLength, tcpSocket.RemoteEndPoint));
+                    NetworkManager.AddJob(() => server.ReadTCPMessage(message, dataLength, endPoint));
                 }
             }
             catch (System.Exception e)

@@ -117,7 +117,6 @@ public class LobbyRoom : MonoBehaviour
 		}
 		NetworkManager.CloseConnections();
 		lobbyPlayers.Clear();
-		Lobby.RefreshLobbyList();
 	}
 	public void StartGame()
 	{
