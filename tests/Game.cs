@@ -15,7 +15,7 @@ public sealed class Game : IDisposable
     readonly Process process;
     readonly List<string> lines = new List<string>();
 
-    public Game(string scene = "MainMenu_1")
+    public Game(string scene = "MainMenu_1", string checkip = "127.0.0.1:8089")
     {
         var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameHost.exe")}\" {scene}")
         {
@@ -23,7 +23,7 @@ public sealed class Game : IDisposable
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
-        start.EnvironmentVariables["WEB_HOSTS"] = "lobby.example=127.0.0.1:8089 checkip.dyndns.org=127.0.0.1:8089";
+        start.EnvironmentVariables["WEB_HOSTS"] = "lobby.example=127.0.0.1:8089 checkip.dyndns.org=" + checkip;
         process = Process.Start(start);
         process.OutputDataReceived += (sender, e) => { lock (lines) if (e.Data != null) lines.Add(e.Data); };
         process.BeginOutputReadLine();
@@ -32,18 +32,18 @@ public sealed class Game : IDisposable
     public string Line(int index) { lock (lines) return lines[index]; }
 
     //a host named Anna in the room Room1 that it created
-    public static Game Host()
+    public static Game Host(string checkip = "127.0.0.1:8089")
     {
-        var host = new Game();
+        var host = new Game(checkip: checkip);
         host.Do("type PlayerName Anna", "type RoomName Room1", "click Create");
         host.WaitFor("Created server");
         return host;
     }
 
     //a player who joins Room1, the first room listed
-    public static Game Player(string name)
+    public static Game Player(string name, string checkip = "127.0.0.1:8089")
     {
-        var player = new Game();
+        var player = new Game(checkip: checkip);
         player.Do("type PlayerName " + name);
         player.ShowUntil("Room1");
         player.Do("click Join 1");

@@ -96,8 +96,11 @@ public class LevelTests
     {
         using (Game host = Solo())
         {
+            //a slow turn steps too, then the turn back resets the lock
             int from = host.Count;
-            host.Do("input Interact", "input CameraMove -1 0", "wait 6", "input CameraMove 0 0", "input Interact", "input Move 0 1", "wait 10", "input Move 0 0");
+            host.Do("input Interact", "input CameraMove 0.5 0", "wait 12", "input CameraMove 0 0");
+            host.WaitFor("[sound] Click pitch 0.40", from);
+            host.Do("input CameraMove -1 0", "wait 6", "input CameraMove 0 0", "input Interact", "input Move 0 1", "wait 10", "input Move 0 0");
             host.WaitFor("Reset lock", from);
             host.WaitFor("[sound] Lock pitch 1.00", from);
             host.WaitFor("Interact! Lockpicking", from);

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -25,6 +27,11 @@ public class MenuTests
             Assert.Contains("LobbyPlayer \"Peter\"", room);
             Assert.Contains("Start (enabled)", room);
             Assert.Equal("Room1\t127.0.0.1\t50100", LobbyServer.Sql("SELECT lobbyname, ip, port FROM Lobbies WHERE lobbyname = 'Room1'"));
+
+            //a player at another address is tried at each search, binding the port that the host listens on
+            LobbyServer.Sql("INSERT INTO Players VALUES ('Room1', '127.0.0.5', '127.0.0.5', 50002)");
+            int search = host.WaitFor("Found network player", host.WaitFor("Found network player") + 1);
+            host.WaitFor("[SendThread] tries to connect to 127.0.0.5:50002", search);
 
             int from = host.Count;
             host.Do("click Leave");
@@ -80,6 +87,45 @@ public class MenuTests
                 Assert.DoesNotContain("Title", Settled(bob, "Full"));
                 Assert.Equal("", LobbyServer.Sql("SELECT * FROM Lobbies WHERE lobbyname = 'Room1'"));
             }
+        }
+    }
+
+    [Fact]
+    public void WithoutTheAddressCheckPlayersJoinAndThoseWhoVanishAreDropped()
+    {
+        LobbyServer.Reset();
+        IPAddress lan = NetworkManager.GetLANIP();
+        //the address check answers nothing: both programs go by their LAN address
+        using (Game host = Game.Host("127.0.0.1:9"))
+        using (Game bob = Game.Player("Bob", "127.0.0.1:9"))
+        {
+            host.ShowUntil("LobbyPlayer \"Bob\"");
+            //once connected the host no longer listens
+            Assert.Throws<SocketException>(() => new TcpClient(lan.ToString(), Server.PORT));
+
+            //a player whose connection is reset is dropped, and the others are told
+            var listener = new TcpListener(lan, 51002);
+            listener.Start();
+            LobbyServer.Sql($"INSERT INTO Players VALUES ('Room1', '{lan}', '{lan}', 51002)");
+            var accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(20000));
+            listener.Stop();
+            Socket eve = accept.Result.Client;
+            var writer = new NetworkWriter();
+            writer.WriteDatagram_ClientConnection("Eve");
+            eve.Send(writer.AsArray());
+            bob.ShowUntil("LobbyPlayer \"Eve\"");
+            eve.LingerState = new LingerOption(true, 0);
+            eve.Close();
+            host.Do("wait 30");
+            Assert.DoesNotContain("Eve", host.Show());
+            bob.Do("wait 30");
+            Assert.DoesNotContain("Eve", bob.Show());
+
+            //a player whose program ends is dropped
+            bob.Dispose();
+            host.Do("wait 30");
+            Assert.DoesNotContain("Bob", host.Show());
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -31,7 +32,7 @@ public class NetworkManager : MonoBehaviour
     private Thread con_sendThread;
 
     //store all the tasks scheduled on MainThread
-    private Queue<System.Action> jobQueue = new Queue<System.Action>();
+    private ConcurrentQueue<System.Action> jobQueue = new ConcurrentQueue<System.Action>();
 
     private void Awake()
     {
@@ -48,8 +49,8 @@ public class NetworkManager : MonoBehaviour
         try
         {
             //check for UnityObjects related operation -> execute on MainThread
-            while (jobQueue.Count > 0)
-                jobQueue.Dequeue().Invoke();
+            while (jobQueue.TryDequeue(out System.Action job))
+                job.Invoke();
         }
         catch (ObjectDisposedException e)
         {
@@ -88,23 +89,28 @@ public class NetworkManager : MonoBehaviour
         Action<Socket, byte[]> returnValues
     )
     {
+        //the listen socket, closed once either thread is connected
+        System.Net.Sockets.Socket listenSocket = null;
+
         //Start TCP handshake
         //Create TCP listen thread
         Instance.con_listenThread = new Thread(delegate ()
         {
             //make thread stopable
             Thread.CurrentThread.IsBackground = true;
+            Socket handler = null;
 
             try
             {
                 //create socket
-                System.Net.Sockets.Socket listenSocket = new System.Net.Sockets.Socket(
+                listenSocket = new System.Net.Sockets.Socket(
                     remoteEndPoint.AddressFamily,
                     System.Net.Sockets.SocketType.Stream,
                     System.Net.Sockets.ProtocolType.Tcp
                 );
 
-                //bind to port and listen for connections
+                //bind to port and listen for connections, the send thread binds the same port
+                listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 Debug.Log("[ListenThread] Bind LocalEndPoint: " + localEndPoint);
                 listenSocket.Bind(localEndPoint);
 
@@ -112,7 +118,8 @@ public class NetworkManager : MonoBehaviour
                 Debug.Log("[ListenThread] Waiting for a new connection...");
 
                 //accept connection attempt and get the socket
-                Socket handler = listenSocket.Accept();
+                handler = listenSocket.Accept();
+                listenSocket.Close();
                 Debug.Log("[ListenThread] Connected to: " + handler.RemoteEndPoint);
 
                 //send request to connect
@@ -129,6 +136,8 @@ public class NetworkManager : MonoBehaviour
             catch (System.Exception e)
             {
                 Debug.Log(e.ToString());
+                listenSocket?.Close();
+                handler?.Close();
             }
         });
 
@@ -140,11 +149,12 @@ public class NetworkManager : MonoBehaviour
         {
             //make runnable on another thread
             Thread.CurrentThread.IsBackground = true;
+            System.Net.Sockets.Socket tcpSocket = null;
 
             try
             {
                 //create socket
-                System.Net.Sockets.Socket tcpSocket = new System.Net.Sockets.Socket(
+                tcpSocket = new System.Net.Sockets.Socket(
                     remoteEndPoint.AddressFamily,
                     System.Net.Sockets.SocketType.Stream,
                     System.Net.Sockets.ProtocolType.Tcp
@@ -154,6 +164,7 @@ public class NetworkManager : MonoBehaviour
                 if (!CompareIPs(remoteEndPoint.Address, GetLANIP()))
                 {
                     Debug.Log("[SendThread] tries to bind to " + localEndPoint);
+                    tcpSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                     tcpSocket.Bind(localEndPoint);
                 }
 
@@ -170,12 +181,14 @@ public class NetworkManager : MonoBehaviour
                 byte[] data = new byte[1024];
                 tcpSocket.Receive(data);
                 Debug.Log("[SendThread] Got a message");
+                listenSocket?.Close();
 
                 AddJob(() => returnValues.Invoke(tcpSocket, data));
             }
             catch (System.Exception e)
             {
                 Debug.Log(e.ToString());
+                tcpSocket?.Close();
             }
         });
 
@@ -205,9 +218,10 @@ public class NetworkManager : MonoBehaviour
 
         //format of output: <html><head><title>Current IP Check</title></head><body>Current IP Address: 203.0.113.10</body></html>
         data = data.Substring(data.IndexOf(":") + 1);
-        data = data.Substring(0, data.IndexOf("<"));
+        int end = data.IndexOf("<");
 
-        ipRef.Invoke(IPAddress.Parse(data.Trim()));
+        //the LAN address when the check fails or can't be read
+        ipRef.Invoke(end >= 0 && IPAddress.TryParse(data.Substring(0, end).Trim(), out IPAddress ip) ? ip : GetLANIP());
     }
 
     public static System.Net.IPAddress GetLANIP()

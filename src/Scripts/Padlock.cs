@@ -52,7 +52,7 @@ public class Padlock : MonoBehaviour
         if (input == 0)
             return;
 
-        int sign = (int)Mathf.Clamp(input, -1, 1);
+        int sign = System.Math.Sign(input);
         currentValue += input;
 
         //step size check

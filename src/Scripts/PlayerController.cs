@@ -177,7 +177,7 @@ public class PlayerController : MonoBehaviour
     private void MovementUpdate()
     {
         Vector3 moveDir = transform.forward * movementInput.y + transform.right * movementInput.x;
-        cc.SimpleMove(moveDir * walkSpeed * 1000 * Time.deltaTime);
+        cc.SimpleMove(moveDir * walkSpeed);
     }
 
     private void CameraMovementUpdate()

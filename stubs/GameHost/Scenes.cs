@@ -84,7 +84,7 @@ public static class Scenes
         input.actionMaps["UI"] = new[] { "Unpause" };
         var pc = g.AddComponent<PlayerController>();
         pc.online = true;
-        pc.walkSpeed = 0.1f;
+        pc.walkSpeed = 1.5f;
         pc.sensitivity = 90;
         pc.cameraVerticalClamp = new Vector2(-60, 60);
         pc.cam = Obj("Camera", g.transform, new Vector3(0, 1.6f)).AddComponent<Camera>();

@@ -42,6 +42,8 @@ public class ClientConnection
                     //listen for client messages
                     int dataLength = tcpSocket.Receive(data);
                     Debug.Log("Recieved message from: " + player.name);
+                    //the client closed the connection
+                    if (dataLength == 0) break;
 
                     byte[] message = data;
                     NetworkManager.AddJob(() => server.ReadTCPMessage(message, dataLength, endPoint));
@@ -51,6 +53,8 @@ public class ClientConnection
             {
                 Debug.Log(e);
             }
+            //the client is gone: remove it, unless it was closed already
+            NetworkManager.AddJob(() => { if (isConnected) server.HandleClientDisconnection((System.Net.IPEndPoint)endPoint); });
         });
 
         thread.Start();
@@ -79,8 +83,9 @@ public class ClientConnection
 
         NetworkManager.Server.Clients.Remove(endPoint);
 
-        //close tcp socket
-        tcpSocket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+        //close tcp socket, a reset connection is no longer connected
+        if (tcpSocket.Connected)
+            tcpSocket.Shutdown(System.Net.Sockets.SocketShutdown.Both);
         tcpSocket.Close();
 
         //stop tcp thread

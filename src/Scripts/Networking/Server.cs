@@ -205,7 +205,7 @@ public class Server
         Debug.Log("Sent connection confirmation");
     }
 
-    private void HandleClientDisconnection(System.Net.IPEndPoint sender)
+    public void HandleClientDisconnection(System.Net.IPEndPoint sender)
     {
         int closedClientId = Clients[sender].player.id;
 

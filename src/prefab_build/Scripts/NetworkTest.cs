@@ -19,7 +19,7 @@ public class NetworkTest : MonoBehaviour
     public TextMeshProUGUI messageBoard;
     bool isConnected;
     private byte[] data = new byte[1024];
-    private Queue<Action> JobQueue = new Queue<Action>();
+    private System.Collections.Concurrent.ConcurrentQueue<Action> JobQueue = new System.Collections.Concurrent.ConcurrentQueue<Action>();
     UdpClient udpSocket;
     TcpClient tcpClient;
 
@@ -35,9 +35,8 @@ public class NetworkTest : MonoBehaviour
 
     private void Update()
     {
-        while (JobQueue.Count > 0)
+        while (JobQueue.TryDequeue(out Action job))
         {
-            Action job = JobQueue.Dequeue();
             job.Invoke();
         }
     }

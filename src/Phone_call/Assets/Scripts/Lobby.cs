@@ -208,8 +208,9 @@ public class Lobby : MonoBehaviour
 		yield return myExtIPWWW.SendWebRequest();
 		string ipAsString = myExtIPWWW.downloadHandler.text;
 		ipAsString = ipAsString.Substring(ipAsString.IndexOf(":") + 1);
-		ipAsString = ipAsString.Substring(0, ipAsString.IndexOf("<"));
-		ipRef.Invoke(IPAddress.Parse(ipAsString.Trim()));
+		int end = ipAsString.IndexOf("<");
+		//the LAN address when the check fails or can't be read
+		ipRef.Invoke(end >= 0 && IPAddress.TryParse(ipAsString.Substring(0, end).Trim(), out IPAddress ip) ? ip : NetworkManager.GetLANIP());
 	}
 
 
