@@ -203,14 +203,8 @@ public class Lobby : MonoBehaviour
 
 	public static IEnumerator IEGetPublicIP(System.Action<IPAddress> ipRef)
 	{
-		//Get my IP
-		UnityWebRequest myExtIPWWW = UnityWebRequest.Get("http://checkip.dyndns.org");
-		yield return myExtIPWWW.SendWebRequest();
-		string ipAsString = myExtIPWWW.downloadHandler.text;
-		ipAsString = ipAsString.Substring(ipAsString.IndexOf(":") + 1);
-		int end = ipAsString.IndexOf("<");
-		//the LAN address when the check fails or can't be read
-		ipRef.Invoke(end >= 0 && IPAddress.TryParse(ipAsString.Substring(0, end).Trim(), out IPAddress ip) ? ip : NetworkManager.GetLANIP());
+		//Get my IP, the LAN address when the check fails or can't be read
+		return NetworkManager.IEGetPublicIP(ipRef);
 	}
 
 
