@@ -43,35 +43,35 @@ static class Program
     }
 
     //carries out one command; returns the frames to let pass before the next
-    static int Run(string[] w)
+    static int Run(string[] words)
     {
-        switch (w[0])
+        switch (words[0])
         {
             case "type":
-                var field = Find(w[1]).transform.GetComponentInChildren<InputField>();
-                field.text = string.Join(" ", w.Skip(2));
+                var field = Find(words[1]).transform.GetComponentInChildren<InputField>();
+                field.text = string.Join(" ", words.Skip(2));
                 field.onEndEdit.Invoke(field.text);
                 break;
             case "click":
-                GameObject target = Find(w[1], w.Length > 2 ? int.Parse(w[2]) : 1);
+                GameObject target = Find(words[1], words.Length > 2 ? int.Parse(words[2]) : 1);
                 Button button = target.GetComponent<Button>();
                 if (button && button.interactable) button.onClick.Invoke();
                 foreach (var handler in target.GetComponents<IPointerClickHandler>()) handler.OnPointerClick(new PointerEventData());
                 break;
             case "hover":
-                foreach (var handler in Find(w[1]).GetComponents<IPointerEnterHandler>()) handler.OnPointerEnter(new PointerEventData());
+                foreach (var handler in Find(words[1]).GetComponents<IPointerEnterHandler>()) handler.OnPointerEnter(new PointerEventData());
                 break;
             case "unhover":
-                foreach (var handler in Find(w[1]).GetComponents<IPointerExitHandler>()) handler.OnPointerExit(new PointerEventData());
+                foreach (var handler in Find(words[1]).GetComponents<IPointerExitHandler>()) handler.OnPointerExit(new PointerEventData());
                 break;
             case "slide":
-                Find(w[1]).transform.GetComponentInChildren<Slider>().value = float.Parse(w[2]);
+                Find(words[1]).transform.GetComponentInChildren<Slider>().value = float.Parse(words[2]);
                 break;
             case "input":
-                UnityEngine.Object.FindObjectOfType<PlayerInput>().Deliver(w[1], w.Length > 3 ? new Vector2(float.Parse(w[2]), float.Parse(w[3])) : Vector2.zero);
+                UnityEngine.Object.FindObjectOfType<PlayerInput>().Deliver(words[1], words.Length > 3 ? new Vector2(float.Parse(words[2]), float.Parse(words[3])) : Vector2.zero);
                 break;
             case "wait":
-                return int.Parse(w[1]);
+                return int.Parse(words[1]);
             case "show":
                 foreach (GameObject root in Engine.objects.Where(g => !g.transform.parent)) Show(root, "");
                 Debug.Log($"cursor {Cursor.lockState} visible {Cursor.visible}");
@@ -80,7 +80,7 @@ static class Program
                 Application.Quit();
                 break;
             default:
-                Debug.Log("unknown command: " + w[0]);
+                Debug.Log("unknown command: " + words[0]);
                 break;
         }
         return 0;
