@@ -2,6 +2,7 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
@@ -19,7 +20,7 @@ public class NetworkTest : MonoBehaviour
     public TextMeshProUGUI messageBoard;
     bool isConnected;
     private byte[] data = new byte[1024];
-    private System.Collections.Concurrent.ConcurrentQueue<Action> JobQueue = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+    private ConcurrentQueue<Action> JobQueue = new ConcurrentQueue<Action>();
     UdpClient udpSocket;
     TcpClient tcpClient;
 
