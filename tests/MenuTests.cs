@@ -26,7 +26,7 @@ public class MenuTests
             string room = host.ShowUntil("Title \"Room1\"");
             Assert.Contains("LobbyPlayer \"Peter\"", room);
             Assert.Contains("Start (enabled)", room);
-            Assert.Equal("Room1\t127.0.0.1\t50100", LobbyServer.Sql("SELECT lobbyname, ip, port FROM Lobbies WHERE lobbyname = 'Room1'"));
+            Assert.Equal($"Room1\t127.0.0.1\t{Server.PORT}", LobbyServer.Sql("SELECT lobbyname, ip, port FROM Lobbies WHERE lobbyname = 'Room1'"));
 
             //a player at another address is tried at each search, binding the port that the host listens on
             LobbyServer.Sql("INSERT INTO Players VALUES ('Room1', '127.0.0.5', '127.0.0.5', 50002)");
