@@ -12,10 +12,13 @@ using Xunit;
 //one program started as the README starts it, driven by typed commands, its output read line by line
 public sealed class Game : IDisposable
 {
+    //the lobby server's stand-in, which also answers the address check unless a test points that elsewhere
+    const string LobbyAddress = "127.0.0.1:8089";
+
     readonly Process process;
     readonly List<string> lines = new List<string>();
 
-    public Game(string scene = "MainMenu_1", string checkip = "127.0.0.1:8089")
+    public Game(string scene = "MainMenu_1", string checkip = LobbyAddress)
     {
         var start = new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GameHost.exe")}\" {scene}")
         {
@@ -23,7 +26,7 @@ public sealed class Game : IDisposable
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
-        start.EnvironmentVariables["WEB_HOSTS"] = "lobby.example=127.0.0.1:8089 checkip.dyndns.org=" + checkip;
+        start.EnvironmentVariables["WEB_HOSTS"] = "lobby.example=" + LobbyAddress + " checkip.dyndns.org=" + checkip;
         process = Process.Start(start);
         process.OutputDataReceived += (sender, e) => { lock (lines) if (e.Data != null) lines.Add(e.Data); };
         process.BeginOutputReadLine();
@@ -32,7 +35,7 @@ public sealed class Game : IDisposable
     public string Line(int index) { lock (lines) return lines[index]; }
 
     //a host named Anna in the room Room1 that it created
-    public static Game Host(string checkip = "127.0.0.1:8089")
+    public static Game Host(string checkip = LobbyAddress)
     {
         var host = new Game(checkip: checkip);
         host.Do("type PlayerName Anna", "type RoomName Room1", "click Create");
@@ -41,7 +44,7 @@ public sealed class Game : IDisposable
     }
 
     //a player who joins Room1, the first room listed
-    public static Game Player(string name, string checkip = "127.0.0.1:8089")
+    public static Game Player(string name, string checkip = LobbyAddress)
     {
         var player = new Game(checkip: checkip);
         player.Do("type PlayerName " + name);
